@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -12,10 +13,9 @@ namespace BaCommon.Tests
         [Fact]
         public void DeviceIdIsTheSha1OfTheMachineUuid()
         {
-            string file = File.Exists("/sys/class/dmi/id/product_uuid") ? "/sys/class/dmi/id/product_uuid" : "/etc/machine-id";
             string uuid;
-            try { uuid = File.ReadAllText(file).Trim(); }
-            catch (System.UnauthorizedAccessException) { uuid = File.ReadAllText("/etc/machine-id").Trim(); }
+            try { uuid = File.ReadAllText("/sys/class/dmi/id/product_uuid").Trim(); }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { uuid = File.ReadAllText("/etc/machine-id").Trim(); }
             string expected;
             using (var sha = SHA1.Create())
                 expected = string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(uuid)).Select(b => b.ToString("x2")));
