@@ -117,6 +117,8 @@ namespace BaCommon.Telemetry
                 if (ex is WebException webEx && webEx.Response is HttpWebResponse httpResponse)
                     statusCode = ((int)httpResponse.StatusCode)
                         .ToString(CultureInfo.InvariantCulture);
+                // The failed event's response holds a pooled connection until it is disposed.
+                (ex as WebException)?.Response?.Dispose();
 
                 string errorEvent = eventName + "_error" +
                                     "?msg="    + Uri.EscapeDataString(msg) +
@@ -124,9 +126,11 @@ namespace BaCommon.Telemetry
                                     "&status=" + statusCode;
                 SendGet(new Uri(baseUri, errorEvent), userAgent);
             }
-            catch
+            catch (Exception reportEx)
             {
-                // Already failed once; one more failure isn't worth anything.
+                // Already failed once; one more failure isn't worth anything, but a response that
+                // came with it still holds its connection.
+                (reportEx as WebException)?.Response?.Dispose();
             }
         }
 
