@@ -21,7 +21,7 @@ namespace BaCommon.Telemetry
 
         public HttpTelemetry(IEngine engine)
         {
-            _engine = engine ?? throw new System.ArgumentNullException(nameof(engine));
+            _engine = engine ?? throw new ArgumentNullException(nameof(engine));
         }
 
         public void Send(string eventName)
@@ -34,7 +34,7 @@ namespace BaCommon.Telemetry
             lock (_gate) { _pending.Add(t); }
         }
 
-        public async Task FlushAsync(System.TimeSpan timeout)
+        public async Task FlushAsync(TimeSpan timeout)
         {
             Task[] snapshot;
             // This copies under the lock so Send can keep adding while this method waits; sends
@@ -66,18 +66,18 @@ namespace BaCommon.Telemetry
                 var baseUri = new Uri(eventUrl);
                 // Event names are escaped so that a caller passing spaces still
                 // produces a valid relative URI.
-                var urlIdentificaEvento = new Uri(baseUri, Uri.EscapeUriString(eventName));
+                var eventUri = new Uri(baseUri, Uri.EscapeUriString(eventName));
                 string userAgent = BuildUserAgent();
 
                 try
                 {
-                    SendGet(urlIdentificaEvento, userAgent);
+                    SendGet(eventUri, userAgent);
                 }
-                catch (Exception exEvento)
+                catch (Exception eventEx)
                 {
                     // Event call failed — best-effort error report so the web server
                     // still sees something.
-                    SendErrorReport(baseUri, eventName, exEvento, userAgent);
+                    SendErrorReport(baseUri, eventName, eventEx, userAgent);
                 }
             }
             catch (Exception ex)
