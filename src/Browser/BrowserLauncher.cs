@@ -116,19 +116,19 @@ namespace BaCommon.Browser
             {
                 // Only the http association is read; https may be bound to a different handler.
                 const string userChoiceKey = @"Software\Microsoft\Windows\Shell\Associations\UrlAssociations\http\UserChoice";
-                using (RegistryKey k1 = Registry.CurrentUser.OpenSubKey(userChoiceKey))
+                using (RegistryKey userChoice = Registry.CurrentUser.OpenSubKey(userChoiceKey))
                 {
-                    if (k1 == null) return null;
+                    if (userChoice == null) return null;
 
-                    object value = k1.GetValue("ProgId");
-                    if (value == null) return null;
-                    string value2 = value.ToString();
-                    if (string.IsNullOrEmpty(value2)) return null;
+                    object progIdObj = userChoice.GetValue("ProgId");
+                    if (progIdObj == null) return null;
+                    string progId = progIdObj.ToString();
+                    if (string.IsNullOrEmpty(progId)) return null;
 
-                    using (RegistryKey k2 = Registry.ClassesRoot.OpenSubKey(value2 + @"\shell\open\command"))
+                    using (RegistryKey commandKey = Registry.ClassesRoot.OpenSubKey(progId + @"\shell\open\command"))
                     {
-                        if (k2 == null) return null;
-                        object cmdObj = k2.GetValue(null);
+                        if (commandKey == null) return null;
+                        object cmdObj = commandKey.GetValue(null);
                         if (cmdObj == null) return null;
                         string cmd = cmdObj.ToString();
                         if (string.IsNullOrEmpty(cmd)) return null;
